@@ -6,10 +6,12 @@ using Brimerel.Xcalibur.Common.Models;
 using Brimerel.Xcalibur.Common.Models.Action;
 using Brimerel.Xcalibur.Common.Models.Experiment;
 using Brimerel.Xcalibur.Common.Models.Workflow;
+using Brimerel.Xcalibur.Service.Contracts.Action;
 using Brimerel.Xcalibur.Service.Contracts.Workflow;
 
 namespace Brimerel.Xcalibur.Service.ActionLibrary
 {
+    [Action("PrepareForPreAcquisitionAction")]
     [ExcludeFromCodeCoverage]
     public class PrepareForPreAcquisitionAction : ActionBase
     {

@@ -1,0 +1,7 @@
+namespace Brimerel.Xcalibur.Common.Models.Experiment
+{
+    public class AcqXGroupParameters
+    {
+        public AcqXProcessingParameters ProcessingParameters { get; set; }
+    }
+}

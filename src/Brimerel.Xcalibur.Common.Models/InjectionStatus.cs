@@ -1,0 +1,8 @@
+namespace Brimerel.Xcalibur.Common.Models
+{
+    public enum InjectionStatus
+    {
+        Proceed,
+        Complete
+    }
+}

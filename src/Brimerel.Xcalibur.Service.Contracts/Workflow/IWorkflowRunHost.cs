@@ -1,0 +1,7 @@
+namespace Brimerel.Xcalibur.Service.Contracts.Workflow
+{
+    public interface IWorkflowRunHost
+    {
+        IWorkflowRunController Controller { get; }
+    }
+}
