@@ -23,10 +23,18 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary.Tests
         public AcqXExperiment Experiment { get; } = new AcqXExperiment();
         public IActionFactory Factory { get; }
         public List<Exception> Errors { get; } = new List<Exception>();
+        public CancellationTrigger Trigger { get; } = new CancellationTrigger();
+        public Guid GroupId { get; } = Guid.NewGuid();
+        public AcqXProcessingParameters Parameters { get; } = new AcqXProcessingParameters
+        {
+            ExclusionListIntensityThreshold = 1, InclusionListIntensityThreshold = 2, MzTolerance = 3,
+            AutomaticallyAddIsotopes = true, SelectPycoTemplate = true
+        };
 
         public Services()
         {
             Controller.Experiment.Returns(Experiment);
+            Experiment.GroupParametersDictionary[GroupId] = new AcqXGroupParameters { ProcessingParameters = Parameters };
             var host = Substitute.For<IWorkflowRunHost>();
             host.Controller.Returns(Controller);
             var builder = new ContainerBuilder();
@@ -37,6 +45,32 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary.Tests
             builder.RegisterInstance(Queue);
             builder.RegisterInstance(host);
             Factory = builder.Build().Resolve<IActionFactory>();
+        }
+
+        public Injection Add(string type, string postAction = null, bool isAdhoc = false)
+        {
+            var name = $"Inj{Experiment.Injections.Count + 1}";
+            var injection = new Injection
+            {
+                Type = type, PostAction = postAction, IsAdhoc = isAdhoc, GroupId = GroupId,
+                InjectionName = name, RawFileNameWithExtension = name + ".raw"
+            };
+            Experiment.Injections.Add(injection);
+            return injection;
+        }
+
+        // Runs the action as the service does, on a context for the injection's place in the experiment
+        public ExperimentWorkflowContextBase Run(string actionName, Injection injection, bool withTrigger = true)
+        {
+            var context = new ExperimentWorkflowContextBase
+            {
+                CurrentInjection = Experiment.Injections.IndexOf(injection), InjectionCount = Experiment.Injections.Count
+            };
+            using var action = Factory.GetAction(actionName);
+            (action.Value as IExperimentAction)?.SetController(Controller);
+            action.Value.Error += (s, e) => Errors.Add(e.Exception);
+            action.Value.Run(injection, context, withTrigger ? Trigger : null);
+            return context;
         }
     }
 }
