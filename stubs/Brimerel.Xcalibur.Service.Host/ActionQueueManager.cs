@@ -51,10 +51,10 @@ namespace Brimerel.Xcalibur.Service.Host
         {
             lock (_pending)
             {
-                while (_pending.Any(j => injectionIds.Contains(j.Injection.Id)))
+                int waiting;
+                while ((waiting = _pending.Count(j => injectionIds.Contains(j.Injection.Id))) > 0)
                 {
-                    _logger.LogInformation("Waiting for the queued processing of {Count} injection(s)",
-                        _pending.Count(j => injectionIds.Contains(j.Injection.Id)));
+                    _logger.LogInformation("Waiting for the queued processing of {Count} injection(s)", waiting);
                     Monitor.Wait(_pending, 100);
                     source.Token.ThrowIfCancellationRequested();
                 }
