@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using System.Threading.Tasks;
 using NSubstitute;
 using Xunit;
 using Brimerel.Xcalibur.Common.Models;
@@ -110,15 +109,9 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary.Tests
         public void LpeOnTheLastInjectionReturnsOnlyOnceItsJobIsDone()
         {
             var s = new Services();
-            var released = false;
-            s.Queue.QueueActionJob(Arg.Do<ActionJob>(j => Task.Run(() =>
-            {
-                Thread.Sleep(200);
-                released = true;
-                j.DoneSemaphore.Release();
-            })));
+            s.Queue.QueueActionJob(Arg.Do<ActionJob>(j => s.ReleaseLater(j.DoneSemaphore)));
             s.Run("PostAcquisitionLpeIncAction", s.Add("QC"));
-            Assert.True(released);
+            Assert.True(s.Released);
             Assert.Empty(s.Errors);
         }
 
@@ -136,15 +129,9 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary.Tests
         public void WaitProcessingOnTheLastInjectionWaitsForTheQueueToBeDone()
         {
             var s = new Services();
-            var released = false;
-            s.Queue.WaitAllQueuedProcessingDone(Arg.Do<SemaphoreSlim>(semaphore => Task.Run(() =>
-            {
-                Thread.Sleep(200);
-                released = true;
-                semaphore.Release();
-            })));
+            s.Queue.WaitAllQueuedProcessingDone(Arg.Do<SemaphoreSlim>(s.ReleaseLater));
             s.Run("PostAcquisitionWaitProcessingAction", s.Add("QC"));
-            Assert.True(released);
+            Assert.True(s.Released);
             Assert.Empty(s.Errors);
         }
 

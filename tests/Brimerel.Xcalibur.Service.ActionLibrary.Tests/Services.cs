@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using Autofac;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -25,6 +27,7 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary.Tests
         public List<Exception> Errors { get; } = new List<Exception>();
         public CancellationTrigger Trigger { get; } = new CancellationTrigger();
         public Guid GroupId { get; } = Guid.NewGuid();
+        public bool Released { get; private set; }
         public AcqXProcessingParameters Parameters { get; } = new AcqXProcessingParameters
         {
             ExclusionListIntensityThreshold = 1, InclusionListIntensityThreshold = 2, MzTolerance = 3,
@@ -57,6 +60,17 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary.Tests
             };
             Experiment.Injections.Add(injection);
             return injection;
+        }
+
+        // Releases the semaphore a little later, as the queue manager does once processing is done
+        public void ReleaseLater(SemaphoreSlim semaphore)
+        {
+            Task.Run(() =>
+            {
+                Thread.Sleep(200);
+                Released = true;
+                semaphore.Release();
+            });
         }
 
         // Runs the action as the service does, on a context for the injection's place in the experiment
