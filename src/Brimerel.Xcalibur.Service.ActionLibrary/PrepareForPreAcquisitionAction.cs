@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading;
@@ -16,6 +17,7 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary
     public class PrepareForPreAcquisitionAction : ActionBase
     {
         private readonly IWorkflowRunHost _runHost;
+        private CancellationTokenSource _source;
 
         public PrepareForPreAcquisitionAction(IWorkflowRunHost runHost, ILoggerFactory loggerFactory) 
             : base(loggerFactory, "PrepareForPreAcquisitionAction")
@@ -33,22 +35,37 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary
                 var currentInjection = ((CommonContext)context).CurrentInjection;
                 if (experiment is AcqXExperiment acqXExperiment)
                 {
-                    CheckAllInjectionsComplete(acqXExperiment, currentInjection);
+                    _source = new CancellationTokenSource();
+                    if (cancellationTrigger != null) cancellationTrigger.CancellationRequested += OnCancellationRequested;
+                    try
+                    {
+                        CheckAllInjectionsComplete(acqXExperiment, currentInjection, _source.Token);
+                    }
+                    finally
+                    {
+                        if (cancellationTrigger != null) cancellationTrigger.CancellationRequested -= OnCancellationRequested;
+                    }
                 }
             }
             Logger?.LogInformation("Action: Prepare for PreAcquisitionAction complete");
         }
 
-        private static void CheckAllInjectionsComplete(IAcqXExperiment experiment, int currentInjection)
+        private static void CheckAllInjectionsComplete(IAcqXExperiment experiment, int currentInjection, CancellationToken token)
         {
             SpinWait.SpinUntil(() =>
             {
+                token.ThrowIfCancellationRequested();
                 var haveAllPrevious = experiment.Injections.Take(currentInjection).Any(i =>
                     i.PostAction != null && (i.Type == "QC" || i.Type == "MatrixBlank" || i.Type == "ID") &&
                     i.Status != InjectionStatus.Complete);
 
                 return !haveAllPrevious;
             });
+        }
+
+        private void OnCancellationRequested(object sender, EventArgs e)
+        {
+            _source?.Cancel();
         }
     }
 }

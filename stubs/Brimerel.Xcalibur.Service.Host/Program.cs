@@ -91,6 +91,7 @@ namespace Brimerel.Xcalibur.Service.Host
                     actionNames.Add(injection.PostAction);
                 }
                 actionNames.Add("PostAcquisitionWaitProcessingAction");
+                var failed = false;
 
                 foreach (var actionName in actionNames)
                 {
@@ -102,11 +103,18 @@ namespace Brimerel.Xcalibur.Service.Host
                     }
                     (action.Value as IExperimentAction)?.SetController(controller);
                     action.Value.Error += (s, e) =>
+                    {
+                        failed = true;
                         logger.LogError("{Injection}: {Action} failed: {Message}", injection.InjectionName, actionName, e.Exception.Message);
+                    };
                     action.Value.Run(injection, context, trigger);
+                    if (failed)
+                    {
+                        break; // a failed action, such as a wait that a stop cancels, ends its injection
+                    }
                 }
 
-                if (!context.PostActionProcessingIsQueued)
+                if (!failed && !context.PostActionProcessingIsQueued)
                 {
                     injection.Status = InjectionStatus.Complete;
                 }

@@ -85,7 +85,7 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary.Tests
         }
 
         [Fact]
-        public void PrepareHoldsAnIdUntilEveryEarlierQcMatrixBlankAndIdWithAPostActionIsComplete()
+        public void PrepareHoldsAnIdUntilEveryEarlierQcMatrixBlankAndIdWithAPostActionIsCompleteOrTheRunIsCancelled()
         {
             var s = new Services();
             s.Add("QC", "PostAcquisitionLpeIncAction").Status = InjectionStatus.Complete;
@@ -96,6 +96,11 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary.Tests
             var current = s.Add("ID");
 
             Assert.True(Task.Run(() => s.Run("PrepareForPreAcquisitionAction", s.Add("QC"))).Wait(5000));
+            var cancelled = Task.Run(() => s.Run("PrepareForPreAcquisitionAction", current));
+            Assert.False(cancelled.Wait(200));
+            s.Trigger.RequestCancellation();
+            Assert.True(cancelled.Wait(5000));
+            Assert.IsAssignableFrom<OperationCanceledException>(Assert.Single(s.Errors));
             var prepare = Task.Run(() => s.Run("PrepareForPreAcquisitionAction", current));
             Assert.False(prepare.Wait(200));
             blank.Status = InjectionStatus.Complete;
