@@ -96,7 +96,8 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary.Tests
             var current = s.Add("ID");
 
             Assert.True(Task.Run(() => s.Run("PrepareForPreAcquisitionAction", s.Add("QC"))).Wait(5000));
-            var cancelled = Task.Run(() => s.Run("PrepareForPreAcquisitionAction", current));
+            // its own thread, so that it is waiting, and listening to the trigger, when the run is cancelled
+            var cancelled = Task.Factory.StartNew(() => s.Run("PrepareForPreAcquisitionAction", current), TaskCreationOptions.LongRunning);
             Assert.False(cancelled.Wait(200));
             s.Trigger.RequestCancellation();
             Assert.True(cancelled.Wait(5000));
