@@ -27,15 +27,15 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary
 
         private void RegisterActions(ContainerBuilder builder, Assembly assembly)
         {
-            var actionAssemblies = assembly.GetTypes().Where(t => typeof(ActionBase).IsAssignableFrom(t));
-            foreach (var actionAssembly in actionAssemblies)
+            var actionTypes = assembly.GetTypes().Where(t => typeof(ActionBase).IsAssignableFrom(t));
+            foreach (var actionType in actionTypes)
             {
                 // We cannot use AsImplementedInterfaces because we need the Action Name. So we read off the attribute
-                var cAttribute = System.Attribute.GetCustomAttributes(actionAssembly)
+                var actionAttribute = System.Attribute.GetCustomAttributes(actionType)
                         .FirstOrDefault(a => a.GetType() == typeof(ActionAttribute)) as ActionAttribute;
-                if (cAttribute != null)
+                if (actionAttribute != null)
                 {
-                    builder.RegisterType(actionAssembly).Named<ActionBase>(cAttribute.ActionName);
+                    builder.RegisterType(actionType).Named<ActionBase>(actionAttribute.ActionName);
                 }
             }
         }
