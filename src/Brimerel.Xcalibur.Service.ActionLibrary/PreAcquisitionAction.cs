@@ -36,8 +36,8 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary
                 throw new Exception("PreAcquisitionAction.Execute: actionTarget is not of Injection type");
             }
 
-            var guides = _intelligence.FormDependenciesForId(injection, context, "PreAcquisitionAction");
-            if (guides != null)
+            var dependencyIds = _intelligence.FormDependenciesForId(injection, context, "PreAcquisitionAction");
+            if (dependencyIds != null)
             {
                 _cancellationTrigger = cancellationTrigger;
                 try
@@ -48,7 +48,7 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary
                     }
                     _source = new CancellationTokenSource();
                     _cancellationTrigger.CancellationRequested += OnCancellationRequested;
-                    _actionQueueManager.WaitPreActionDependency(guides, _source);
+                    _actionQueueManager.WaitPreActionDependency(dependencyIds, _source);
                 }
                 finally
                 {
