@@ -55,11 +55,11 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary
             SpinWait.SpinUntil(() =>
             {
                 token.ThrowIfCancellationRequested();
-                var haveAllPrevious = experiment.Injections.Take(currentInjection).Any(i =>
+                var anyPreviousIncomplete = experiment.Injections.Take(currentInjection).Any(i =>
                     i.PostAction != null && (i.Type == "QC" || i.Type == "MatrixBlank" || i.Type == "ID") &&
                     i.Status != InjectionStatus.Complete);
 
-                return !haveAllPrevious;
+                return !anyPreviousIncomplete;
             });
         }
 
