@@ -128,7 +128,7 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary
                 return experiment.GroupParametersDictionary[groupId].ProcessingParameters;
             }
 
-            var errorMessage = $"GetGroupProcessingParameters: group parameters not found";
+            var errorMessage = "GetGroupProcessingParameters: group parameters not found";
             _logger?.LogError(errorMessage);
             throw new ArgumentException(errorMessage);
         }
@@ -143,19 +143,16 @@ namespace Brimerel.Xcalibur.Service.ActionLibrary
              string messagePrefix)
         {
             var experimentWorkflowContext = CheckAndCast(context, injection, messagePrefix);
-            var raws = new string[1];
-            raws[0] = injection.RawFileNameWithExtension;
             var acqxParms = GetGroupProcessingParameters(experimentWorkflowContext.CurrentInjection);
-            var parms = new ProcessingParameters
+            return new ProcessingParameters
             {
-                 RawFileNames = raws,
+                 RawFileNames = new[] { injection.RawFileNameWithExtension },
                  ExclusionListIntensityThreshold = acqxParms.ExclusionListIntensityThreshold,
                  InclusionListIntensityThreshold = acqxParms.InclusionListIntensityThreshold,
                  MzTolerance = acqxParms.MzTolerance,
                  AutomaticallyAddIsotopes = acqxParms.AutomaticallyAddIsotopes,
                  SelectPycoTemplate = acqxParms.SelectPycoTemplate
             };
-            return parms;
         }
         public bool IsLastInjection(Injection injection, WorkflowContextBase context)
         {
